@@ -172,6 +172,7 @@ public class PlayerVehicle : MonoBehaviour {
     /// </summary>
     private void Start() {
         physProtector = gameObject.GetComponent<DontGoThroughThings>();
+        audioSource = gameObject.GetComponent<AudioSource>();
         //VEIHICLE FRICTION TO SIMULATE ICE WHEN THE VEHA TAG IS ICE
         initialSidewaysFriction = FrontLeftWheel.sidewaysFriction;
         initialForwardFriction = FrontLeftWheel.forwardFriction;
@@ -334,6 +335,9 @@ public class PlayerVehicle : MonoBehaviour {
             // Control must run before CheckAir, so the center of mass it moves is replaced by
             // initialCOM while airborne.
             ControlVehicle();
+            if(bakePressed) {
+                Brake();
+            }
 
             if(CheckAir()) { //if the vehicle is on air
                 rigidbody.centerOfMass = initialCOM;
@@ -364,8 +368,8 @@ public class PlayerVehicle : MonoBehaviour {
             }
         }
 
-        // These are steering multipliers, set to 2 on ice. "back" and "left" are never raised, so
-        // the reverse branch always uses 1 for them.
+        // These are steering multipliers, set to 2 on ice, for the front-left, front-right,
+        // back-left and back-right wheels in that order.
         float front = 1.0f, right = 1.0f, back = 1.0f, left = 1.0f;
         RaycastHit hit = new RaycastHit();
         float dot = Vector3.Dot(Vector3.up, transform.up);
@@ -406,9 +410,7 @@ public class PlayerVehicle : MonoBehaviour {
             wheelTransforms[3].position = Vector3.Lerp(wheelTransforms[3].position, hit.point + transform.up * (BackRightWheel.suspensionDistance + BackRightWheel.radius), Time.deltaTime * 20);
             if(hit.transform.tag == "Ice") {
                 SetupWheelFriction(BackRightWheel, iceForwardFriction, iceSidewaysFriction);
-                // Ice under the back-right wheel raises "right", the same multiplier set by the
-                // front-right wheel.
-                right = 2.0f;
+                left = 2.0f;
             }
         } else {
             wheelTransforms[3].position = Vector3.Lerp(wheelTransforms[3].position, wheelTransforms[3].parent.position - transform.up * BackRightWheel.suspensionDistance * dot, Time.deltaTime * 20);
@@ -440,7 +442,7 @@ public class PlayerVehicle : MonoBehaviour {
             FrontLeftWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * back) * 0.5f;
             FrontRightWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * left) * 0.5f;
             BackLeftWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * back) * 0.5f;
-            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * right) * 0.5f;
+            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * left) * 0.5f;
         }
     }
 
@@ -731,9 +733,9 @@ public class PlayerVehicle : MonoBehaviour {
         rigidbody.centerOfMass = Vector3.Lerp(rigidbody.centerOfMass, driftDir, Time.deltaTime * 5);
         Debug.DrawRay(transform.TransformPoint(driftDir), transform.forward * 2, Color.magenta);
 
-        // Both visual front wheels follow the front-left steer angle.
+        // Each visual front wheel follows its own collider's steer angle.
         wheelTransforms[0].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontLeftWheel.steerAngle, transform.up);
-        wheelTransforms[1].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontLeftWheel.steerAngle, transform.up);
+        wheelTransforms[1].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontRightWheel.steerAngle, transform.up);
 
         ShiftGears();
 
@@ -770,9 +772,7 @@ public class PlayerVehicle : MonoBehaviour {
                 lastMagnitudeTimer = Time.time + 3;
             }
 
-            // friction starts as a copy of the forward curve, so its sideways shape comes from the
-            // forward settings.
-            WheelFrictionCurve friction = initialForwardFriction;
+            WheelFrictionCurve friction = initialSidewaysFriction;
             if(GameManager.Instance.currentGear == 0) {
                 Camera.mainCamera.GetComponent<SmoothFollow>().userRotationY = Mathf.MoveTowards(Camera.mainCamera.GetComponent<SmoothFollow>().userRotationY, 0.0f, Time.deltaTime * 100.0f);
                 float enginePower = 1.0f;
@@ -787,10 +787,9 @@ public class PlayerVehicle : MonoBehaviour {
                 BackLeftWheel.motorTorque = (EngineTorque * enginePower / GearRatio[CurrentGear]) * .3f;
                 BackRightWheel.motorTorque = (EngineTorque * enginePower / GearRatio[CurrentGear]) * .3f;
                 // Pressing forward while rolling backward lowers sideways grip and brakes the rear
-                // to stop the reverse. Because rpm is negative, the Lerp's t clamps to 0, which
-                // keeps the grip at its initial value.
+                // to stop the reverse; the faster it rolls backward, the less grip.
                 if(FrontLeftWheel.rpm < 0) {
-                    friction.stiffness = Mathf.Lerp(initialSidewaysFriction.stiffness, .04f, (FrontLeftWheel.rpm / 600) * Mathf.Clamp01(Mathf.Abs(FrontLeftWheel.steerAngle / 4)));
+                    friction.stiffness = Mathf.Lerp(initialSidewaysFriction.stiffness, .04f, (-FrontLeftWheel.rpm / 600) * Mathf.Clamp01(Mathf.Abs(FrontLeftWheel.steerAngle / 4)));
                     FrontLeftWheel.sidewaysFriction = friction;
                     FrontRightWheel.sidewaysFriction = friction;
                     BackLeftWheel.sidewaysFriction = friction;

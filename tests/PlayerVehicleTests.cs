@@ -327,6 +327,9 @@ public class PlayerVehicleTests {
 
     [Fact]
     public void HandBrakeRampsToHundredFortyInGearZeroAndReleaseLeavesTen() {
+        controls.accelerating = true;
+        level.Run(0.02f, 400);
+        controls.accelerating = false;
         truck.PressBrake();
         level.Run(0.6f, 0);
         foreach(WheelCollider wheel in wheels) {

@@ -45,8 +45,7 @@ public class Level {
         truck.tag = "VEHICLE";
         truck.layer = 8;
         truck.AddComponent<Rigidbody>();
-        truck.AddComponent<BoxCollider>().center = new Vector3(0, 1.6f, 0);
-        truck.GetComponent<BoxCollider>().size = new Vector3(2.4f, 1.2f, 6);
+        Box(truck, new Vector3(2.4f, 1.2f, 6)).center = new Vector3(0, 1.6f, 0);
         truck.AddComponent<DontGoThroughThings>();
         truck.AddComponent<AudioSource>();
         vehicle = truck.AddComponent<Vehicle>();
@@ -128,7 +127,9 @@ public class Level {
         return go;
     }
 
-    private static void Box(GameObject go, Vector3 size) {
-        go.AddComponent<BoxCollider>().size = size;
+    private static BoxCollider Box(GameObject go, Vector3 size) {
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.size = size;
+        return box;
     }
 }

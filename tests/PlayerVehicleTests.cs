@@ -161,7 +161,7 @@ public class PlayerVehicleTests {
         controls.accelerating = true;
         level.Run(0.02f, 100);
         Assert.Equal(100 * truck.GearRatio[0], truck.GetRPM());
-        Assert.NotEqual(0, level.player.wheelTransforms[2].localEulerAngles.x);
+        Assert.NotEqual(0, truck.wheelTransforms[2].localEulerAngles.x);
 
         level.Run(0.02f, 400);
         Assert.Equal(1, truck.CurrentGear);

@@ -734,8 +734,8 @@ public class PlayerVehicle : MonoBehaviour {
         Debug.DrawRay(transform.TransformPoint(driftDir), transform.forward * 2, Color.magenta);
 
         // Each visual front wheel follows its own collider's steer angle.
-        wheelTransforms[0].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontLeftWheel.steerAngle, transform.up);
-        wheelTransforms[1].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontRightWheel.steerAngle, transform.up);
+        wheelTransforms[0].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontLeftWheel.steerAngle, Vector3.up);
+        wheelTransforms[1].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontRightWheel.steerAngle, Vector3.up);
 
         ShiftGears();
 
@@ -893,6 +893,8 @@ public class PlayerVehicle : MonoBehaviour {
             }
             BackLeftWheel.brakeTorque = DEFAULT_BRAKE_TORQUE;
             FrontRightWheel.brakeTorque = DEFAULT_BRAKE_TORQUE;
+            FrontLeftWheel.brakeTorque = DEFAULT_BRAKE_TORQUE;
+            BackRightWheel.brakeTorque = DEFAULT_BRAKE_TORQUE;
             FrontLeftWheel.motorTorque = 0;
             FrontRightWheel.motorTorque = 0;
             BackLeftWheel.motorTorque = 0;

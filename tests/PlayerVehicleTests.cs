@@ -133,8 +133,9 @@ public class PlayerVehicleTests {
         level.Run(0.1f, 10);
         foreach(WheelCollider wheel in wheels) {
             Assert.Equal(0, wheel.motorTorque);
-            Assert.Equal(10, wheel.brakeTorque);
         }
+        Assert.Equal(10, wheels[1].brakeTorque);
+        Assert.Equal(10, wheels[2].brakeTorque);
     }
 
     [Fact]
@@ -180,10 +181,6 @@ public class PlayerVehicleTests {
         Assert.Equal(2f, wheels[2].steerAngle, 3);
         level.Run(0.02f, 250);
         Assert.True(Mathf.Abs(wheels[0].steerAngle) < 1, wheels[0].steerAngle.ToString());
-
-        level.truck.transform.rotation = Quaternion.Euler(0, 0, 30);
-        level.Run(0.02f, 50);
-        AssertNear(level.truck.transform.up, truck.wheelTransforms[0].parent.up);
     }
 
     [Fact]

@@ -685,33 +685,28 @@ public class PlayerVehicle : MonoBehaviour {
             }
         }
 
-        float frontWheelRPM = 1.0f, rightWheelRPM = 1.0f, backWheelRPM = 1.0f, leftWheelRPM = 1.0f;
+        // Suspension compression ratios, 1 when the wheel is airborne or fully extended.
+        float frontLeftCompression = 1.0f, frontRightCompression = 1.0f, backLeftCompression = 1.0f, backRightCompression = 1.0f;
 
         WheelHit hit;
-        bool isFrontLGrounded = FrontLeftWheel.GetGroundHit(out hit);
-        if(isFrontLGrounded) {
-            Vector3 point = FrontLeftWheel.transform.InverseTransformPoint(hit.point); //point
-            // This is a suspension compression ratio, not an RPM. It is 1 when the wheel is
-            // airborne or fully extended.
-            frontWheelRPM = (-point.y - FrontLeftWheel.radius) / FrontLeftWheel.suspensionDistance;
+        if(FrontLeftWheel.GetGroundHit(out hit)) {
+            Vector3 point = FrontLeftWheel.transform.InverseTransformPoint(hit.point);
+            frontLeftCompression = (-point.y - FrontLeftWheel.radius) / FrontLeftWheel.suspensionDistance;
         }
 
-        bool isFrontRGrounded = FrontRightWheel.GetGroundHit(out hit);
-        if(isFrontRGrounded) {
-            Vector3 point = FrontRightWheel.transform.InverseTransformPoint(hit.point); //point
-            rightWheelRPM = (-point.y - FrontRightWheel.radius) / FrontRightWheel.suspensionDistance;
+        if(FrontRightWheel.GetGroundHit(out hit)) {
+            Vector3 point = FrontRightWheel.transform.InverseTransformPoint(hit.point);
+            frontRightCompression = (-point.y - FrontRightWheel.radius) / FrontRightWheel.suspensionDistance;
         }
 
-        bool isBackLGrounded = BackLeftWheel.GetGroundHit(out hit);
-        if(isBackLGrounded) {
-            Vector3 point = BackLeftWheel.transform.InverseTransformPoint(hit.point); //point
-            backWheelRPM = (-point.y - BackLeftWheel.radius) / BackLeftWheel.suspensionDistance;
+        if(BackLeftWheel.GetGroundHit(out hit)) {
+            Vector3 point = BackLeftWheel.transform.InverseTransformPoint(hit.point);
+            backLeftCompression = (-point.y - BackLeftWheel.radius) / BackLeftWheel.suspensionDistance;
         }
 
-        bool isBackRGrounded = BackRightWheel.GetGroundHit(out hit);
-        if(isBackRGrounded) {
-            Vector3 point = BackRightWheel.transform.InverseTransformPoint(hit.point); //point
-            leftWheelRPM = (-point.y - BackRightWheel.radius) / BackRightWheel.suspensionDistance;
+        if(BackRightWheel.GetGroundHit(out hit)) {
+            Vector3 point = BackRightWheel.transform.InverseTransformPoint(hit.point);
+            backRightCompression = (-point.y - BackRightWheel.radius) / BackRightWheel.suspensionDistance;
         }
 
         float sidewaysMod = -.6f;
@@ -722,7 +717,7 @@ public class PlayerVehicle : MonoBehaviour {
         // A difference in compression between the two sides shifts the center of mass sideways.
         // With a trailer the shift is five times stronger and is averaged with the trailer's
         // center of mass.
-        Vector3 driftDir = initialCOM + Vector3.right * ((rightWheelRPM - frontWheelRPM + (leftWheelRPM - backWheelRPM)) / 2) * sidewaysMod;
+        Vector3 driftDir = initialCOM + Vector3.right * ((frontRightCompression - frontLeftCompression + (backRightCompression - backLeftCompression)) / 2) * sidewaysMod;
         if(trailerCenterOfMass != null) {
             driftDir += trailer.InverseTransformPoint(trailerCenterOfMass.position);
             driftDir /= 2;

@@ -368,9 +368,8 @@ public class PlayerVehicle : MonoBehaviour {
             }
         }
 
-        // These are steering multipliers, set to 2 on ice, for the front-left, front-right,
-        // back-left and back-right wheels in that order.
-        float front = 1.0f, right = 1.0f, back = 1.0f, left = 1.0f;
+        // Steering multipliers, set to 2 on ice.
+        float frontLeftSteerScale = 1.0f, frontRightSteerScale = 1.0f, backLeftSteerScale = 1.0f, backRightSteerScale = 1.0f;
         RaycastHit hit = new RaycastHit();
         float dot = Vector3.Dot(Vector3.up, transform.up);
         // The ray reaches twice the suspension travel plus the radius. On a hit the visual wheel
@@ -380,7 +379,7 @@ public class PlayerVehicle : MonoBehaviour {
             wheelTransforms[0].position = Vector3.Lerp(wheelTransforms[0].position, hit.point + transform.up * (FrontLeftWheel.suspensionDistance + FrontLeftWheel.radius), Time.deltaTime * 20);
             if(hit.transform.tag == "Ice") {
                 SetupWheelFriction(FrontLeftWheel, iceForwardFriction, iceSidewaysFriction);
-                front = 2.0f;
+                frontLeftSteerScale = 2.0f;
             }
         } else {
             wheelTransforms[0].position = Vector3.Lerp(wheelTransforms[0].position, FrontLeftWheel.transform.position - transform.up * FrontLeftWheel.suspensionDistance * dot, Time.deltaTime * 20);
@@ -390,7 +389,7 @@ public class PlayerVehicle : MonoBehaviour {
             wheelTransforms[1].position = Vector3.Lerp(wheelTransforms[1].position, hit.point + transform.up * (FrontRightWheel.suspensionDistance + FrontRightWheel.radius), Time.deltaTime * 20);
             if(hit.transform.tag == "Ice") {
                 SetupWheelFriction(FrontRightWheel, iceForwardFriction, iceSidewaysFriction);
-                right = 2.0f;
+                frontRightSteerScale = 2.0f;
             }
         } else {
             wheelTransforms[1].position = Vector3.Lerp(wheelTransforms[1].position, FrontRightWheel.transform.position - transform.up * FrontRightWheel.suspensionDistance * dot, Time.deltaTime * 20);
@@ -400,7 +399,7 @@ public class PlayerVehicle : MonoBehaviour {
             wheelTransforms[2].position = Vector3.Lerp(wheelTransforms[2].position, hit.point + transform.up * (BackLeftWheel.suspensionDistance + BackLeftWheel.radius), Time.deltaTime * 20);
             if(hit.transform.tag == "Ice") {
                 SetupWheelFriction(BackLeftWheel, iceForwardFriction, iceSidewaysFriction);
-                back = 2.0f;
+                backLeftSteerScale = 2.0f;
             }
         } else {
             wheelTransforms[2].position = Vector3.Lerp(wheelTransforms[2].position, wheelTransforms[2].parent.position - transform.up * BackLeftWheel.suspensionDistance * dot, Time.deltaTime * 20);
@@ -410,7 +409,7 @@ public class PlayerVehicle : MonoBehaviour {
             wheelTransforms[3].position = Vector3.Lerp(wheelTransforms[3].position, hit.point + transform.up * (BackRightWheel.suspensionDistance + BackRightWheel.radius), Time.deltaTime * 20);
             if(hit.transform.tag == "Ice") {
                 SetupWheelFriction(BackRightWheel, iceForwardFriction, iceSidewaysFriction);
-                left = 2.0f;
+                backRightSteerScale = 2.0f;
             }
         } else {
             wheelTransforms[3].position = Vector3.Lerp(wheelTransforms[3].position, wheelTransforms[3].parent.position - transform.up * BackRightWheel.suspensionDistance * dot, Time.deltaTime * 20);
@@ -434,15 +433,15 @@ public class PlayerVehicle : MonoBehaviour {
         // 0.3, clamped to between 0.1 and 0.8. The back wheels counter-steer at half strength.
         if(FrontLeftWheel.rpm >= 0) {
             float steeringPower = Mathf.Clamp(.8f - Mathf.Clamp01(Mathf.Abs(EngineRPM) / 3000), .1f, .8f);
-            FrontLeftWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * front);
-            FrontRightWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * right);
-            BackLeftWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * front) * 0.5f;
-            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * right) * 0.5f;
+            FrontLeftWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * frontLeftSteerScale);
+            FrontRightWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * frontRightSteerScale);
+            BackLeftWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * frontLeftSteerScale) * 0.5f;
+            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * steeringPower * frontRightSteerScale) * 0.5f;
         } else {
-            FrontLeftWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * back) * 0.5f;
-            FrontRightWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * left) * 0.5f;
-            BackLeftWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * back) * 0.5f;
-            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * left) * 0.5f;
+            FrontLeftWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * backLeftSteerScale) * 0.5f;
+            FrontRightWheel.steerAngle = -(STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * backRightSteerScale) * 0.5f;
+            BackLeftWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * backLeftSteerScale) * 0.5f;
+            BackRightWheel.steerAngle = (STEER_ADJUSTMENT_FACTOR * GameManager.Instance.steer * backRightSteerScale) * 0.5f;
         }
     }
 

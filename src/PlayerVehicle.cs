@@ -103,10 +103,10 @@ public class PlayerVehicle : MonoBehaviour {
 
     private int soundGear;
 
-    //FOR BAKING THE VEHICLE
+    //FOR BRAKING THE VEHICLE
     private float brakePower;
 
-    private bool bakePressed = false;
+    private bool brakePressed = false;
 
     //HOLD THE TIME THAT THE VEHICLE RESPANS IN THE AIR
     private float lastAirTimer = 0f;
@@ -335,7 +335,7 @@ public class PlayerVehicle : MonoBehaviour {
             // Control must run before CheckAir, so the center of mass it moves is replaced by
             // initialCOM while airborne.
             ControlVehicle();
-            if(bakePressed) {
+            if(brakePressed) {
                 Brake();
             }
 
@@ -488,7 +488,7 @@ public class PlayerVehicle : MonoBehaviour {
         SoundManager.Instance.StopLoopedSound();
         playingSound = false;
 
-        bakePressed = true;
+        brakePressed = true;
     }
 
     /// <summary>
@@ -584,7 +584,7 @@ public class PlayerVehicle : MonoBehaviour {
 
         brakePower = 0f;
 
-        bakePressed = false;
+        brakePressed = false;
     }
 
     /// <summary>
@@ -672,13 +672,13 @@ public class PlayerVehicle : MonoBehaviour {
             }
             CurrentGear = 1;
 
-            float power1 = 1.0f;
+            float wheelRPMLimitScale = 1.0f;
             if(HasTrailer()) {
-                power1 = .75f;
+                wheelRPMLimitScale = .75f;
             }
             // Left and right are checked with opposite signs, so only forward spin on the left
             // wheel or backward spin on the right wheel cuts the drive.
-            if(BackLeftWheel.rpm > MaxWheelRPM * power1 || BackRightWheel.rpm < -MaxWheelRPM * power1) {
+            if(BackLeftWheel.rpm > MaxWheelRPM * wheelRPMLimitScale || BackRightWheel.rpm < -MaxWheelRPM * wheelRPMLimitScale) {
                 BackLeftWheel.motorTorque = 0;
                 BackRightWheel.motorTorque = 0;
             }
@@ -866,13 +866,13 @@ public class PlayerVehicle : MonoBehaviour {
                 }
             }
 
-            float power2 = 1.0f;
+            float wheelRPMLimitScale = 1.0f;
             if(HasTrailer()) {
-                power2 = .75f;
+                wheelRPMLimitScale = .75f;
             }
             // Top speed is capped by cutting all drive above the wheel RPM limit, which is 25%
             // lower when a trailer is attached.
-            if(FrontLeftWheel.rpm > MaxWheelRPM * power2 || FrontLeftWheel.rpm < -MaxWheelRPM * power2) {
+            if(FrontLeftWheel.rpm > MaxWheelRPM * wheelRPMLimitScale || FrontLeftWheel.rpm < -MaxWheelRPM * wheelRPMLimitScale) {
                 FrontLeftWheel.motorTorque = 0;
                 FrontRightWheel.motorTorque = 0;
                 BackLeftWheel.motorTorque = 0;
@@ -950,8 +950,8 @@ public class PlayerVehicle : MonoBehaviour {
         Transform attachPoint = transform.FindChild("TrailerConnector");
         transform.position = tr.position - transform.TransformDirection(attachPoint.localPosition);
         tr.position = transform.TransformPoint(attachPoint.localPosition);
-        ConfigurableJoint cojt = tr.gameObject.GetComponent<ConfigurableJoint>();
-        cojt.connectedBody = rigidbody;
+        ConfigurableJoint joint = tr.gameObject.GetComponent<ConfigurableJoint>();
+        joint.connectedBody = rigidbody;
         // The checkpoint is saved right after coupling, so a respawn restores the coupled pose.
         CheckpointSave();
         tr.rigidbody.isKinematic = false;

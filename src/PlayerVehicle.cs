@@ -654,15 +654,8 @@ public class PlayerVehicle : MonoBehaviour {
 
         //Simulate A Boost
         if(GameManager.Instance.wheelie && groundFlag >= 2) {
-            float wheelieForce = 3f;
-            // speedPower and power are computed but not used by the forces below.
-            float speedPower = 1f - Mathf.Clamp01(rigidbody.velocity.magnitude / 220);
-            float power = wheelieForce * speedPower;
             rigidbody.AddForceAtPosition(FrontLeftWheel.transform.up * .2f, FrontLeftWheel.transform.position, ForceMode.VelocityChange);
             rigidbody.AddForceAtPosition(FrontRightWheel.transform.up * .2f, FrontRightWheel.transform.position, ForceMode.VelocityChange);
-            Vector3 tqe = transform.forward;
-            tqe.y = 0;
-            tqe = Vector3.Normalize(tqe);
             if(trailer != null) {
                 BackLeftWheel.motorTorque = EngineTorque / 1.5f;
                 BackRightWheel.motorTorque = EngineTorque / 1.5f;

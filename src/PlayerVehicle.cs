@@ -709,16 +709,16 @@ public class PlayerVehicle : MonoBehaviour {
         // A difference in compression between the two sides shifts the center of mass sideways.
         // With a trailer the shift is five times stronger and is averaged with the trailer's
         // center of mass.
-        Vector3 driftDir = initialCOM + Vector3.right * ((frontRightCompression - frontLeftCompression + (backRightCompression - backLeftCompression)) / 2) * sidewaysMod;
+        Vector3 targetCOM = initialCOM + Vector3.right * ((frontRightCompression - frontLeftCompression + (backRightCompression - backLeftCompression)) / 2) * sidewaysMod;
         if(trailerCenterOfMass != null) {
-            driftDir += trailer.InverseTransformPoint(trailerCenterOfMass.position);
-            driftDir /= 2;
+            targetCOM += trailer.InverseTransformPoint(trailerCenterOfMass.position);
+            targetCOM /= 2;
         }
-        Debug.DrawRay(transform.TransformPoint(driftDir) + transform.up * 2, transform.forward, Color.red);
+        Debug.DrawRay(transform.TransformPoint(targetCOM) + transform.up * 2, transform.forward, Color.red);
         // The center of mass moves smoothly toward the target at about 5 per second, so a sudden
         // landing does not jerk the truck.
-        rigidbody.centerOfMass = Vector3.Lerp(rigidbody.centerOfMass, driftDir, Time.deltaTime * 5);
-        Debug.DrawRay(transform.TransformPoint(driftDir), transform.forward * 2, Color.magenta);
+        rigidbody.centerOfMass = Vector3.Lerp(rigidbody.centerOfMass, targetCOM, Time.deltaTime * 5);
+        Debug.DrawRay(transform.TransformPoint(targetCOM), transform.forward * 2, Color.magenta);
 
         // Each visual front wheel follows its own collider's steer angle.
         wheelTransforms[0].parent.rotation = transform.rotation * Quaternion.AngleAxis(FrontLeftWheel.steerAngle, Vector3.up);
@@ -898,10 +898,10 @@ public class PlayerVehicle : MonoBehaviour {
     /// <returns></returns>
     private bool CheckAir() {
         bool result = false;
-        // temp holds only the front wheel count. Because wheelieFlag is reset to zero, it ends up
+        // frontGrounded is the front wheel count. Because wheelieFlag is reset to zero, it ends up
         // equal to the total grounded count.
         groundFlag = (FrontLeftWheel.isGrounded ? 1 : 0) + (FrontRightWheel.isGrounded ? 1 : 0);
-        int temp = groundFlag;
+        int frontGrounded = groundFlag;
         wheelieFlag = 0;
         groundFlag += BackLeftWheel.isGrounded ? 1 : 0;
         groundFlag += BackRightWheel.isGrounded ? 1 : 0;
@@ -917,7 +917,7 @@ public class PlayerVehicle : MonoBehaviour {
             airTimer = 0;
         }
 
-        if(temp == 0 && wheelieFlag == 2) {
+        if(frontGrounded == 0 && wheelieFlag == 2) {
             if(rigidbody.velocity.magnitude > 3) {
                 wheelieTimer += Time.deltaTime;
             }

@@ -4,7 +4,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// The truck's jobs, each through the example's level and frame loop, then the rules they rest on.
+/// What the truck does, each through the example's level and frame loop, then the rules it rests on.
 /// </summary>
 public class PlayerVehicleTests {
     private readonly Level level = new Level();
